@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Text;
 using Microsoft.Office.Interop.Access.Dao;
 using System.Linq.Expressions;
-using ACCESSDAL.Helpers;
+using Helpers;
 using System.Drawing;
 
 namespace ACCESSDAL
