@@ -86,6 +86,7 @@ public class SqlTests : IClassFixture<SqlServerFixture>
         Assert.Equal(0, SQL.CreateSQLServerDB("Business", server.Folder));
         Assert.True(File.Exists(Path.Combine(server.Folder, "BusinessData.mdf")));
         Assert.Equal(1, SQL.DeleteSQLServerDB("Business"));
+        Assert.ThrowsAny<Exception>(() => SQL.DataBaseExists("Business"));
         SqlServerFixture.SetSource(server.Source);
         Assert.False(SQL.DataBaseExists("Business"));
         Assert.False(File.Exists(Path.Combine(server.Folder, "BusinessData.mdf")));

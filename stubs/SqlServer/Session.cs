@@ -21,6 +21,8 @@ namespace SqlServer
         readonly TcpClient client;
         Stream stream;
         SqliteConnection db;
+        string login;
+        bool reset;
         object lastIdentity = DBNull.Value;
 
         public Session(TcpClient client) { this.client = client; }
@@ -56,7 +58,7 @@ namespace SqlServer
             do
             {
                 if (!Fill(header)) return null;
-                type = header[0];
+                if (payload.Length == 0) { type = header[0]; reset = (header[1] & 0x08) != 0; }
                 byte[] data = new byte[(header[2] << 8 | header[3]) - 8];
                 if (!Fill(data)) return null;
                 payload.Write(data, 0, data.Length);
@@ -99,16 +101,21 @@ namespace SqlServer
             return reply;
         }
 
-        Reply Login(byte[] login)
+        Reply Login(byte[] message)
         {
-            string database = Encoding.Unicode.GetString(login, BitConverter.ToUInt16(login, 68), BitConverter.ToUInt16(login, 70) * 2);
+            string database = Encoding.Unicode.GetString(message, BitConverter.ToUInt16(message, 68), BitConverter.ToUInt16(message, 70) * 2);
             Reply reply = new Reply();
-            if (!Use(database == "" ? "master" : database))
-                return reply.Error(4060, "Cannot open database \"" + database + "\" requested by the login. The login failed.").Done(0x02, 0);
+            login = database == "" ? "master" : database;
+            if (!Use(login)) return LoginFailed(reply);
             byte[] program = Encoding.Unicode.GetBytes("SqlServer");
             reply.Bytes(0xAD).UInt16(1 + 4 + 1 + program.Length + 4).Bytes(0x01, 0x74, 0, 0, 0x04, (byte)(program.Length / 2));
             reply.Bytes(program).Bytes(1, 0, 0, 0);
             return reply.Done(0, 0);
+        }
+
+        Reply LoginFailed(Reply reply)
+        {
+            return reply.Error(4060, "Cannot open database \"" + login + "\" requested by the login. The login failed.").Done(0x02, 0);
         }
 
         bool Use(string database)
@@ -128,6 +135,8 @@ namespace SqlServer
             List<string> statements = Regex.Matches(sql, @"(?:'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|[^;'\[])+")
                 .Cast<Match>().Select(m => m.Value.Trim()).Where(s => s != "").ToList();
             Reply reply = new Reply();
+            // A pooled connection, when reused, goes back to the database of its login.
+            if (reset && !Use(login)) return LoginFailed(reply);
             if (statements.Count == 0) return reply.Done(0, 0);
             for (int i = 0; i < statements.Count; i++)
             {
