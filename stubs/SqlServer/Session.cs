@@ -2,7 +2,6 @@
 // statements of SLQDAL.SQL and DAL.DB run on SQLite.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
