@@ -75,21 +75,21 @@ namespace SqlServer
         void Send(Reply reply)
         {
             byte[] message = reply.ToArray();
+            int offset = 0;
             byte id = 1;
-            for (int offset = 0; offset < message.Length || offset == 0; offset += 4088, id++)
+            do
             {
                 int size = Math.Min(4088, message.Length - offset);
-                bool last = offset + size >= message.Length;
                 byte[] packet = new byte[size + 8];
                 packet[0] = 0x04;
-                packet[1] = (byte)(last ? 0x01 : 0x00);
+                packet[1] = (byte)(offset + size >= message.Length ? 0x01 : 0x00);
                 packet[2] = (byte)((size + 8) >> 8);
                 packet[3] = (byte)(size + 8);
-                packet[6] = id;
+                packet[6] = id++;
                 Array.Copy(message, offset, packet, 8, size);
                 stream.Write(packet, 0, packet.Length);
-                if (last) break;
-            }
+                offset += size;
+            } while (offset < message.Length);
         }
 
         /// <summary>VERSION, then ENCRYPTION = not supported, so the client stays on plain TCP.</summary>
@@ -217,6 +217,7 @@ namespace SqlServer
                 command.Parameters.AddWithValue("@VERSION", Version);
                 command.Parameters.AddWithValue("@IDENTITY", lastIdentity);
                 List<object[]> rows = new List<object[]>();
+                // Kept outside the using: RecordsAffected is known once the reader is closed.
                 SqliteDataReader reader = command.ExecuteReader();
                 using (reader)
                 {
