@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ACCESSDAL;
 using WPFBusiness;
 using WPFHelper;
@@ -56,6 +58,8 @@ public class AccessTests : IDisposable
         access.DeleteTable<Task>();
         Assert.ThrowsAny<Exception>(() => EACCESS.SelectAll<Task>(access));
         Assert.Empty(EACCESS.SelectAll<User>(access));
+        EACCESS.CreateDefinition<Move>(access);
+        Assert.Empty(EACCESS.SelectAll<Move>(access));
     }
 
     [Fact]
@@ -70,6 +74,55 @@ public class AccessTests : IDisposable
         EACCESS.Add(access, users);
         Assert.Equal(new[] { 2, 3, 4 }, users.Select(u => u.ID));
         Assert.Equal(new[] { 2, 3, 4 }, users.Select(u => u.Address.ID));
+    }
+
+    [Fact]
+    public void AFailedInsertIsReportedAndSetsNoKey()
+    {
+        Define();
+        User user = Samples.Users()[0];
+        user.Name = null;
+        Assert.ThrowsAny<Exception>(() => EACCESS.Add(access, user));
+        Assert.Equal(-1, user.ID);
+        Assert.ThrowsAny<Exception>(() => EACCESS.AddChild(access, new Task() { Description = null }, Samples.Users()[0]));
+        Assert.Empty(EACCESS.SelectAll<Task>(access));
+    }
+
+    [Fact]
+    public void ValuesKeepTheirTimeAndDecimalsUnderACommaCulture()
+    {
+        Define();
+        User user = Samples.Users()[0];
+        user.Birth = new DateTime(1965, 2, 3, 10, 30, 15);
+        user.Salary = 10.125f;
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            EACCESS.Add(access, user);
+            Samples.AssertSame(user, EACCESS.SelectSingleWhere<User>(access, "ID=", user.ID));
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
+    }
+
+    [Fact]
+    public void NullAddressesAndByteArraysAreStoredInTheirOwnRow()
+    {
+        Define();
+        User user = Samples.Users()[0];
+        user.Address = null;
+        EACCESS.Add(access, user);
+        Assert.Equal(1, user.ID);
+        Assert.Null(EACCESS.SelectSingleWhere<User>(access, "ID=", 1).Address);
+        EACCESS.Update(access, user);
+        EACCESS.Delete(access, user);
+        Assert.Empty(EACCESS.SelectAll<User>(access));
+
+        EACCESS.CreateDefinition<StoredFile>(access);
+        StoredFile file = new StoredFile() { Data = new byte[] { 1, 2, 3 } };
+        EACCESS.Add(access, file);
+        Assert.Equal(1, file.ID);
+        Assert.Equal(new byte[] { 1, 2, 3 }, EACCESS.SelectAll<StoredFile>(access)[0].Data);
     }
 
     [Fact]
@@ -114,6 +167,21 @@ public class AccessTests : IDisposable
         users[2].Active = false;
         EACCESS.UpdateBy(access, users[2], "Victoria");
         Assert.False(EACCESS.SelectSingleWhere<User>(access, "ID=", users[2].ID).Active);
+    }
+
+    [Fact]
+    public void UpdateByFiltersOnTheFieldsEqualToTheValue()
+    {
+        Define();
+        List<User> users = Samples.Users();
+        users[0].Age = 2; // the hash code of Country UK too
+        EACCESS.Add(access, users);
+        users[0].Salary = 7.5f;
+        EACCESS.UpdateBy(access, users[0], 2);
+        users[1].Salary = 8.5f;
+        EACCESS.UpdateBy(access, users[1], "Malcom"); // Age is null
+        List<User> all = EACCESS.SelectAll<User>(access);
+        for (int i = 0; i < 3; i++) Samples.AssertSame(users[i], all[i]);
     }
 
     [Fact]

@@ -1,8 +1,28 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.ComponentModel;
 using System.IO;
+using DAL;
 using WPFBusiness;
+
+/// <summary>A mapped class with a byte array field, in a table whose name holds a space.</summary>
+[Description("Stored Files")]
+public class StoredFile : SQLBase
+{
+    [Description("Data")]
+    public byte[] Data;
+}
+
+/// <summary>A mapped class with two fields of the same nested type.</summary>
+[Description("Moves")]
+public class Move : SQLBase
+{
+    [Description("From")]
+    public Address From;
+    [Description("To")]
+    public Address To;
+}
 
 /// <summary>The users of Window1's "Add Many" button, with photos, and a temporary folder per test.</summary>
 static class Samples

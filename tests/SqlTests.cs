@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using DAL;
 using SLQDAL;
 using WPFBusiness;
@@ -103,6 +105,10 @@ public class SqlTests : IClassFixture<SqlServerFixture>
         SQL.DeleteTable<Task>();
         Assert.ThrowsAny<Exception>(() => SQL.SelectAll<Task>());
         Assert.Empty(SQL.SelectAll<User>());
+        SQL.CreateDefinition<StoredFile>();
+        Assert.Empty(SQL.SelectAll<StoredFile>());
+        SQL.DeleteTable<StoredFile>();
+        Assert.ThrowsAny<Exception>(() => SQL.SelectAll<StoredFile>());
     }
 
     [Fact]
@@ -115,6 +121,38 @@ public class SqlTests : IClassFixture<SqlServerFixture>
         users.Take(2).ToList().Add();
         Assert.Equal(new[] { 2, 3 }, users.Take(2).Select(u => u.ID));
         Assert.Equal(new[] { 2, 3 }, users.Take(2).Select(u => u.Address.ID));
+    }
+
+    [Fact]
+    public void ValuesKeepTheirDecimalsAndDatesUnderACommaCulture()
+    {
+        List<User> users = Define(false);
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            users[0].Salary = 10.125f;
+            users[0].Add();
+            Samples.AssertSame(users[0], SQL.SelectSingleWhere<User>("ID=", users[0].ID));
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
+    }
+
+    [Fact]
+    public void NullAddressesAndByteArraysAreStoredInTheirOwnRow()
+    {
+        List<User> users = Define(false);
+        users[0].Address = null;
+        users[0].Add();
+        Assert.Equal(1, users[0].ID);
+        Assert.Null(SQL.SelectSingleWhere<User>("ID=", 1).Address);
+        users[0].Update();
+        users[0].Delete();
+        Assert.Empty(SQL.SelectAll<User>());
+
+        SQL.CreateDefinition<StoredFile>();
+        new StoredFile() { Data = new byte[] { 1, 2, 3 } }.Add();
+        Assert.Equal(new byte[] { 1, 2, 3 }, SQL.SelectAll<StoredFile>()[0].Data);
     }
 
     [Fact]
@@ -141,6 +179,20 @@ public class SqlTests : IClassFixture<SqlServerFixture>
         users[0].Update();
         users[2].Salary = 10.5f;
         users[2].UpdateBy("Victoria");
+        List<User> all = SQL.SelectAll<User>();
+        for (int i = 0; i < 3; i++) Samples.AssertSame(users[i], all[i]);
+    }
+
+    [Fact]
+    public void UpdateByFiltersOnTheFieldsEqualToTheValue()
+    {
+        List<User> users = Define(false);
+        users[0].Age = 2; // the hash code of Country UK too
+        users.Add();
+        users[0].Salary = 7.5f;
+        users[0].UpdateBy(2);
+        users[1].Salary = 8.5f;
+        users[1].UpdateBy("Malcom"); // Age is null
         List<User> all = SQL.SelectAll<User>();
         for (int i = 0; i < 3; i++) Samples.AssertSame(users[i], all[i]);
     }

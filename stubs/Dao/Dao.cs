@@ -1,6 +1,7 @@
 // Stand-in for Microsoft.Office.Interop.Access.Dao: DAO is COM and runs on Windows only. Only the members
 // that ACCESSDAL's ACCESS and EACCESS call, doing the real work on an SQLite file through Mono.Data.Sqlite.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -109,6 +110,13 @@ namespace Microsoft.Office.Interop.Access.Dao
             return Regex.Replace(sql, @"'(?:[^']|'')*'|\b0x([0-9A-Fa-f]+)\b", m => m.Groups[1].Success ? "X'" + m.Groups[1].Value + "'" : m.Value);
         }
 
+        internal IEnumerable<string> TableNames()
+        {
+            using (SqliteCommand command = new SqliteCommand("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'", connection))
+            using (SqliteDataReader reader = command.ExecuteReader())
+                while (reader.Read()) yield return reader.GetString(0);
+        }
+
         internal void CreateTable(TableDef def)
         {
             IEnumerable<string> columns = def.Fields.Select(f => "[" + f.Name + "] " + ((f.Attributes & 16) != 0
@@ -118,7 +126,8 @@ namespace Microsoft.Office.Interop.Access.Dao
         }
     }
 
-    public class TableDefs
+    /// <summary>The tables of the file, each as a TableDef with its name.</summary>
+    public class TableDefs : IEnumerable
     {
         private readonly Database db;
 
@@ -127,6 +136,8 @@ namespace Microsoft.Office.Interop.Access.Dao
         public void Append(object Object) { db.CreateTable((TableDef)Object); }
 
         public void Delete(string Name) { db.Execute("DROP TABLE [" + Name + "]", null); }
+
+        public IEnumerator GetEnumerator() { return db.TableNames().Select(name => new TableDef { Name = name }).ToList().GetEnumerator(); }
     }
 
     public class TableDef

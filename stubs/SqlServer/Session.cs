@@ -22,7 +22,7 @@ namespace SqlServer
         SqliteConnection db;
         string login;
         bool reset;
-        object lastIdentity = DBNull.Value;
+        object scopeIdentity;
 
         public Session(TcpClient client) { this.client = client; }
 
@@ -134,6 +134,7 @@ namespace SqlServer
             List<string> statements = Regex.Matches(sql, @"(?:'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|[^;'\[])+")
                 .Cast<Match>().Select(m => m.Value.Trim()).Where(s => s != "").ToList();
             Reply reply = new Reply();
+            scopeIdentity = DBNull.Value;
             // A pooled connection, when reused, goes back to the database of its login.
             if (reset && !Use(login)) return LoginFailed(reply);
             if (statements.Count == 0) return reply.Done(0, 0);
@@ -165,8 +166,8 @@ namespace SqlServer
                 return CreateDatabase(Unquote(m), m.Groups[2].Value.Replace("''", "'").Replace('\\', '/'));
             if ((m = Regex.Match(statement, @"^DROP\s+DATABASE\s+" + Name + "$", Options)).Success)
                 return DropDatabase(Unquote(m));
-            if ((m = Regex.Match(statement, @"^IF\s+EXISTS\s*\(.*OBJECT_ID\(N'((?:[^']|'')*)'\).*\)\s*DROP\s+TABLE\b", Options)).Success)
-                statement = "DROP TABLE IF EXISTS [" + m.Groups[1].Value.Replace("''", "'") + "]";
+            if ((m = Regex.Match(statement, @"^IF\s+EXISTS\s*\(.*OBJECT_ID\(N'(?:[^']|'')*'\).*\)\s*DROP\s+TABLE\s+" + Name + "$", Options)).Success)
+                statement = "DROP TABLE IF EXISTS [" + Unquote(m) + "]";
             else if (Regex.IsMatch(statement, @"^CREATE\s+TABLE\b", Options))
                 statement = Columns(statement);
             else
@@ -212,10 +213,10 @@ namespace SqlServer
         /// <summary>Runs one statement on SQLite; a result set goes back as COLMETADATA and ROW tokens.</summary>
         long Run(string statement, Reply reply)
         {
-            using (SqliteCommand command = new SqliteCommand(Regex.Replace(statement, "@@(VERSION|IDENTITY)", "@$1", Options), db))
+            using (SqliteCommand command = new SqliteCommand(Regex.Replace(statement, @"@@(VERSION)|(SCOPE_IDENTITY)\(\)", "@$1$2", Options), db))
             {
                 command.Parameters.AddWithValue("@VERSION", Version);
-                command.Parameters.AddWithValue("@IDENTITY", lastIdentity);
+                command.Parameters.AddWithValue("@SCOPE_IDENTITY", scopeIdentity);
                 List<object[]> rows = new List<object[]>();
                 // Kept outside the using: RecordsAffected is known once the reader is closed.
                 SqliteDataReader reader = command.ExecuteReader();
@@ -233,7 +234,7 @@ namespace SqlServer
                 }
                 if (Regex.IsMatch(statement, @"^INSERT\b", Options))
                     using (SqliteCommand identity = new SqliteCommand("SELECT last_insert_rowid()", db))
-                        lastIdentity = identity.ExecuteScalar();
+                        scopeIdentity = identity.ExecuteScalar();
                 return reply.HasResult ? rows.Count : reader.RecordsAffected;
             }
         }

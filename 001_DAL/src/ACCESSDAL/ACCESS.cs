@@ -20,7 +20,7 @@ namespace ACCESSDAL {
                 DirectoryInfo dri=new DirectoryInfo(Path);
                 if(!dri.Exists)dri.Create();
                 try {
-                    engine.CreateDatabase(Path+'\\'+Name+ ".mdb", ";LANGID=0x0409;CP=1252;COUNTRY=0", System.Reflection.Missing.Value);
+                    engine.CreateDatabase(Path+'\\'+Name+ ".mdb", ";LANGID=0x0409;CP=1252;COUNTRY=0", System.Reflection.Missing.Value).Close();
                     return 1;
                 } catch { return -1; }
             } else { return 0; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,12 +28,12 @@ namespace ACCESSDAL
             access.db.Close();
         }
         /// <summary>
-        /// True for types stored as a row of their own table and linked by an "ID" column. string
-        /// and Bitmap are classes too, but they are stored inline.
+        /// True for types stored as a row of their own table and linked by an "ID" column. string,
+        /// Bitmap and byte arrays are classes too, but they are stored inline.
         /// </summary>
         private static Boolean CheckType(Type type)
         {
-            return type.IsClass && type != typeof(string) && type != typeof(Bitmap);
+            return type.IsClass && type != typeof(string) && type != typeof(Bitmap) && type != typeof(Byte[]);
         }
         /// <summary>
         /// Gives the DataTable column type for a result column. Any name containing "ID" is taken
@@ -63,8 +64,9 @@ namespace ACCESSDAL
             Field field = new Field();
 
             // Each field needs a Description attribute to become a column. A field whose type is a
-            // class other than string or Bitmap gets its own table, built recursively, and this
-            // table holds only a long column named Description + "ID" pointing at it.
+            // class other than string, Bitmap or a byte array gets its own table, built recursively, and this
+            // table holds only a long column named Description + "ID" pointing at it. A nested table
+            // that exists already, as for a second field of the same type, is linked as it is.
             typeof(T).GetFields().ToList().ForEach(fi =>
             {
                 Object[] attrs = fi.GetCustomAttributes(true);
@@ -77,10 +79,12 @@ namespace ACCESSDAL
                         // The recursive call opens and closes the same database file itself, so
                         // this handle is closed first and reopened after the nested table has been
                         // appended.
+                        Object nested = typeof(HLP).GetMethod("GetTableName").MakeGenericMethod(type).Invoke(null, null);
+                        Boolean exists = access.db.TableDefs.Cast<TableDef>().Any(t => t.Name.Equals(nested));
                         access.db.Close();
                         MethodInfo mi = typeof(EACCESS).GetMethod("CreateDefinition");
                         MethodInfo gmi = mi.MakeGenericMethod(type);
-                        gmi.Invoke(null, new object[] { access });
+                        if (!exists) gmi.Invoke(null, new object[] { access });
                         access.db = access.engine.OpenDatabase(access.Path + @"\" + access.Name + ".mdb", Missing.Value, Missing.Value, Missing.Value);
                         field = table.CreateField(fi.GetDescription() + "ID", DataTypeEnum.dbLong);
                         fields.Add(field);
@@ -109,7 +113,7 @@ namespace ACCESSDAL
                         if (type == typeof(Bitmap))
                             field = table.CreateField(fi.GetDescription(), DataTypeEnum.dbLongBinary);
                         if (type == typeof(Byte[]))
-                            field = table.CreateField(fi.GetDescription(), DataTypeEnum.dbByte);
+                            field = table.CreateField(fi.GetDescription(), DataTypeEnum.dbLongBinary);
 
 
                         // Only Nullable<T> fields may be left empty. Every other column is
@@ -179,12 +183,12 @@ namespace ACCESSDAL
             Object value = null;
             StringBuilder values = new StringBuilder();
             // Nested objects are inserted first so their new IDs are set before GetIDValue reads
-            // them below. This pass does not check attributes, so every class-typed field is
-            // inserted.
+            // them below. Only described fields that hold an object are inserted; an empty one is
+            // linked as null.
             Fields.ForEach(fi =>
             {
                 Type type = HLP.GetType(fi);
-                if (CheckType(type))
+                if (CheckType(type) && fi.GetCustomAttributes(true).Length > 0 && fi.GetValue(item) != null)
                 {
                     // The overload is chosen by its parameter names; the List overload names its
                     // second parameter "list", so only the single-item version matches.
@@ -201,7 +205,7 @@ namespace ACCESSDAL
                 {
                     Type type = HLP.GetType(fi);
 
-                    if (CheckType(type))
+                    if (CheckType(type) && fi.GetValue(item) != null)
                         value = fi.GetValue(item).GetIDValue();
                     else
                         value = fi.GetValue(item).ACCESSValue();
@@ -219,12 +223,12 @@ namespace ACCESSDAL
                 access.db.Execute(query + values.ToString(), Missing.Value);
                 // The new key is taken as the highest ID in the table, which assumes no other
                 // insert into it runs in between.
-                Recordset ret = access.db.OpenRecordset("SELECT MAX(ID) FROM " + HLP.GetTableName<T>(), RecordsetTypeEnum.dbOpenDynaset, 0, LockTypeEnum.dbOptimistic);
+                Recordset ret = access.db.OpenRecordset("SELECT MAX(ID) FROM [" + HLP.GetTableName<T>() + "]", RecordsetTypeEnum.dbOpenDynaset, 0, LockTypeEnum.dbOptimistic);
                 Int32 id = Int32.Parse(ret.Fields[0].Value.ToString());
                 HLP.SetIDValue(item, id);
                 access.db.Close();
             }
-            catch { }
+            catch { access.db.Close(); throw; }
         }
 
         /// <summary>Genera una query di INSERT a partire da una classe.
@@ -267,7 +271,7 @@ namespace ACCESSDAL
             Fields.ForEach(fi =>
             {
                 Type type = HLP.GetType(fi);
-                if (CheckType(type))
+                if (CheckType(type) && fi.GetCustomAttributes(true).Length > 0 && fi.GetValue(item) != null)
                 {
                     MethodInfo mi = typeof(EACCESS).GetMethods().First(m => m.Name == "Add" && m.GetParameters()[0].Name == "access" && m.GetParameters()[1].Name == "item");
                     MethodInfo gmi = mi.MakeGenericMethod(type);
@@ -282,7 +286,7 @@ namespace ACCESSDAL
                 {
                     Type type = HLP.GetType(fi);
 
-                    if (CheckType(type))
+                    if (CheckType(type) && fi.GetValue(item) != null)
                         value = fi.GetValue(item).GetIDValue();
                     else
                         value = fi.GetValue(item).ACCESSValue();
@@ -297,12 +301,12 @@ namespace ACCESSDAL
             try
             {
                 access.db.Execute(query + values.ToString(), Missing.Value);
-                Recordset ret = access.db.OpenRecordset("SELECT MAX(ID) FROM " + HLP.GetTableName<T>(), RecordsetTypeEnum.dbOpenDynaset, 0, LockTypeEnum.dbOptimistic);
+                Recordset ret = access.db.OpenRecordset("SELECT MAX(ID) FROM [" + HLP.GetTableName<T>() + "]", RecordsetTypeEnum.dbOpenDynaset, 0, LockTypeEnum.dbOptimistic);
                 Int32 id = Int32.Parse(ret.Fields[0].Value.ToString());
                 HLP.SetIDValue(item, id);
                 access.db.Close();
             }
-            catch { }
+            catch { access.db.Close(); throw; }
 
         }
         #endregion
@@ -311,8 +315,7 @@ namespace ACCESSDAL
         /// <summary>
         /// Formats a value as an Access SQL literal. null becomes the keyword null. Strings are
         /// quoted, with inner quotes doubled, so O'Neil becomes 'O''Neil'. Enums become their
-        /// integer value. Dates become quoted short date strings, so they follow the current
-        /// culture.
+        /// integer value. Dates become quoted as year-month-day and time, whatever the culture.
         /// </summary>
         private static Object ACCESSValue(this Object source)
         {
@@ -326,21 +329,22 @@ namespace ACCESSDAL
             if (type.IsEnum)
                 return HLP.Parse(source, typeof(Int32)).ToString();
             if (type == typeof(DateTime))
-                return "'" + ((DateTime)source).ToShortDateString() + "'";
+                return "'" + ((DateTime)source).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
             if (type == typeof(Boolean))
                 return source.ToString();
-            // Two decimals with a dot separator whatever the culture, e.g. 3.14159 becomes "3.14"
-            // and 2.5 becomes "2.50".
+            // Every digit that the float holds, with a dot separator whatever the culture.
             if (type == typeof(float))
-                return (((float)source).ToString("#0.00").Replace(",", "."));
+                return ((float)source).ToString("R", CultureInfo.InvariantCulture);
             // Images are stored as PNG bytes written as a hex literal, "0x" followed by two digits
-            // per byte.
+            // per byte; byte arrays as they are.
             if (type == typeof(Bitmap))
             {
                 MemoryStream ms = new MemoryStream();
                 ((Bitmap)source).Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                 return "0x" + BitConverter.ToString(ms.ToArray()).Replace("-", "");
             }
+            if (type == typeof(Byte[]))
+                return "0x" + BitConverter.ToString((Byte[])source).Replace("-", "");
             return source.ToString();
 
         }        
@@ -419,8 +423,8 @@ namespace ACCESSDAL
                 else
                 {
                     // A nested object is loaded with a further query on its own table, using the
-                    // Description + "ID" column of this row. Each such field costs one extra round
-                    // trip per row.
+                    // Description + "ID" column of this row, or stays null where that is empty. Each
+                    // such field costs one extra round trip per row.
                     if (CheckType(fi.FieldType))
                     {
                         // subselect
@@ -428,7 +432,7 @@ namespace ACCESSDAL
                         Object v = row[POF];
                         MethodInfo mi = typeof(EACCESS).GetMethod("SelectSingleWhere");
                         MethodInfo gmi = mi.MakeGenericMethod(fi.FieldType);
-                        Object result = gmi.Invoke(access, new object[] { access, "ID=", v });
+                        Object result = v is DBNull ? null : gmi.Invoke(access, new object[] { access, "ID=", v });
                         fi.SetValue(value, result);
                     }
                     else
@@ -500,9 +504,10 @@ namespace ACCESSDAL
                     Type type = HLP.GetType(fi);
 
                     // A nested object gets its own UPDATE by its own ID; the link column in this
-                    // row is not rewritten.
+                    // row is not rewritten, and an empty field is passed over.
                     if (CheckType(type))
                     {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo mi = typeof(EACCESS).GetMethods().First(m => m.Name == "Update" && m.GetParameters()[1].Name == "item");
                         MethodInfo gmi = mi.MakeGenericMethod(type);
                         gmi.Invoke(access, new object[] { access, fi.GetValue(item) });
@@ -543,6 +548,7 @@ namespace ACCESSDAL
 
                     if (CheckType(type))
                     {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo mi = typeof(EACCESS).GetMethods().First(m => m.Name == "Update" && m.GetParameters()[1].Name == "item");
                         MethodInfo gmi = mi.MakeGenericMethod(type);
                         gmi.Invoke(access, new object[] { access, fi.GetValue(item) });
@@ -553,10 +559,9 @@ namespace ACCESSDAL
                         query.Append("[" + name + "] = ");
                         value = fi.GetValue(item).ACCESSValue();
                         query.Append(value + ",");
-                        // A column joins the WHERE clause when its value's hash code equals that
-                        // of filterobj. Unequal values that share a hash code match too.
-                        if (fi.GetValue(item).GetHashCode() == filterobj.GetHashCode())
-                            filter.Append("[" + name + "] = " + value);
+                        // A column joins the WHERE clause, with AND, when its value equals filterobj.
+                        if (Equals(fi.GetValue(item), filterobj))
+                            filter.Append((filter.Length > "WHERE ".Length ? " AND " : "") + "[" + name + "] = " + value);
                     }
                 }
             });
@@ -586,9 +591,10 @@ namespace ACCESSDAL
                     Type type = HLP.GetType(fi);
 
                     // Nested objects are deleted before the owning row. Their own nested objects
-                    // are handled the same way through recursion.
+                    // are handled the same way through recursion; an empty field is passed over.
                     if (CheckType(type))
                     {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo mi = typeof(EACCESS).GetMethods().First(m => m.Name == "Delete");
                         MethodInfo gmi = mi.MakeGenericMethod(type);
                         gmi.Invoke(access, new object[] { access, fi.GetValue(item) });

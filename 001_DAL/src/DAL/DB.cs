@@ -43,7 +43,7 @@ namespace DAL
 
 
         /// <summary>
-        /// Returns the new identity from the same connection, or -1 on any failure.
+        /// Returns the new identity from the same batch, or -1 on any failure.
         /// </summary>
         public static int ExecuteResult(string queryString)
         {
@@ -52,11 +52,9 @@ namespace DAL
                 using (SqlConnection connection = new SqlConnection(GetConnectionString()))
                 {
                     connection.Open();
-                    SqlCommand command = new SqlCommand(queryString, connection);
-                    command.ExecuteNonQuery();
-                    command.Parameters.Clear();
-                    // @@IDENTITY is the last identity made on this connection, triggers included.
-                    command.CommandText = "SELECT @@IDENTITY";
+                    // SCOPE_IDENTITY() in the same batch is the identity of this insert, not one that a
+                    // trigger made in another table.
+                    SqlCommand command = new SqlCommand(queryString + ";SELECT SCOPE_IDENTITY()", connection);
                     return Convert.ToInt32(command.ExecuteScalar());
                     
                 }

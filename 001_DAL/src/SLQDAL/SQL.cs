@@ -12,9 +12,10 @@ namespace SLQDAL {
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
+    using System.Globalization;
     //Reference needed: System.Data
     public static class SQL {
-         private static bool CheckType(Type type) { return type.IsClass && type != typeof(string) && type!=typeof(Bitmap); }
+         private static bool CheckType(Type type) { return type.IsClass && type != typeof(string) && type!=typeof(Bitmap) && type != typeof(byte[]); }
         #region System
         private static object SQLValue(this object source) {
             if (source == null) return "null"; 
@@ -22,14 +23,15 @@ namespace SLQDAL {
             if (type == typeof(int)) return source.ToString();
             else if (type == typeof(string)) return "'" + ((string)source).Replace("'", "''") + "'";
             else if (type.IsEnum) return source.Parse(typeof(int)).ToString();
-            else if (type == typeof(DateTime)) return "'" + ((DateTime)source).ToShortDateString() + "'";
+            else if (type == typeof(DateTime)) return "'" + ((DateTime)source).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
             else if (type == typeof(bool)) return "'" + ((bool)source).ToString() + "'";
-            else if (type == typeof(float)) return ((float)source).ToString("#0.00");
+            else if (type == typeof(float)) return ((float)source).ToString("R", CultureInfo.InvariantCulture);
             else if (type == typeof(Bitmap)) {
                 MemoryStream ms = new MemoryStream();
                 ((Bitmap)source).Save(ms, ImageFormat.Png);
                 return "0x"+System.BitConverter.ToString(ms.ToArray()).Replace("-", "");
             }
+            else if (type == typeof(byte[])) return "0x" + System.BitConverter.ToString((byte[])source).Replace("-", "");
             else return source.ToString();
         }
         public static int CreateSQLServerDB(string Name, string Path) {
@@ -94,7 +96,7 @@ namespace SLQDAL {
             StringBuilder values = new StringBuilder();
             item.GetType().GetFields().ToList().ForEach(fi => {
                 Type type = HLP.GetType(fi);
-                if (SQL.CheckType(type)) {
+                if (SQL.CheckType(type) && fi.GetCustomAttributes(true).Length > 0 && fi.GetValue(item) != null) {
                     MethodInfo method = typeof(SQL).GetMethods().First(mi => mi.Name == "Add" && mi.GetParameters()[0].Name == "item");
                     MethodInfo generic = method.MakeGenericMethod(type);
                     generic.Invoke(fi.GetValue(item), new object[] { fi.GetValue(item) });
@@ -104,7 +106,7 @@ namespace SLQDAL {
                 object[] attributes = fi.GetCustomAttributes(true);
                 if (attributes.Length > 0 & attributes.Length < 2) {
                     Type type = HLP.GetType(fi);
-                    if (SQL.CheckType(type)) value = fi.GetValue(item).GetIDValue();
+                    if (SQL.CheckType(type) && fi.GetValue(item) != null) value = fi.GetValue(item).GetIDValue();
                     else value = SQL.SQLValue(fi.GetValue(item));
                     values.Append(value + ",");
                 }
@@ -127,6 +129,7 @@ namespace SLQDAL {
                 if (attributes.Length > 0 & attributes.Length < 2) {
                     Type type = HLP.GetType(fi);
                     if (SQL.CheckType(type)) {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo method = typeof(SQL).GetMethods().First(mi => mi.Name == "Update" && mi.GetParameters()[0].Name == "item");
                         MethodInfo generic = method.MakeGenericMethod(type);
                         generic.Invoke(fi.GetValue(item), new object[] { fi.GetValue(item) });
@@ -154,6 +157,7 @@ namespace SLQDAL {
                 if (attributes.Length > 0 & attributes.Length < 2) {
                     Type type = HLP.GetType(fi);
                     if (SQL.CheckType(type)) {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo method = typeof(SQL).GetMethods().First(mi => mi.Name == "Update" && mi.GetParameters()[0].Name == "item");
                         MethodInfo generic = method.MakeGenericMethod(type);
                         generic.Invoke(fi.GetValue(item), new object[] { fi.GetValue(item) });
@@ -162,7 +166,7 @@ namespace SLQDAL {
                         query.Append("[" + name + "] = ");
                         value = SQL.SQLValue(fi.GetValue(item));
                         query.Append(value + ",");
-                        if (fi.GetValue(item).GetHashCode() == filterobj.GetHashCode()) filter.Append("[" + name + "] = " + value);
+                        if (Equals(fi.GetValue(item), filterobj)) filter.Append((filter.Length > "WHERE ".Length ? " AND " : "") + "[" + name + "] = " + value);
                     }
                 }
             });  
@@ -181,6 +185,7 @@ namespace SLQDAL {
                 if (attributes.Length > 0 & attributes.Length < 2) {
                     Type type = HLP.GetType(fi);
                     if (SQL.CheckType(type)) {
+                        if (fi.GetValue(item) == null) return;
                         MethodInfo method = typeof(SQL).GetMethods().First(mi => mi.Name == "Delete");
                         MethodInfo generic = method.MakeGenericMethod(type);
                         generic.Invoke(fi.GetValue(item), new object[] { fi.GetValue(item) });
@@ -231,7 +236,7 @@ namespace SLQDAL {
                             string id = row[identifier].ToString();
                             MethodInfo method = typeof(SQL).GetMethod("SelectSingleWhere");
                             MethodInfo generic = method.MakeGenericMethod(fi.FieldType);
-                            object result = generic.Invoke(null, new object[] { "ID=", id });
+                            object result = id == "" ? null : generic.Invoke(null, new object[] { "ID=", id });
                             fi.SetValue(value, result);
                         } else {
                             fi.SetValue(value, row[name].Parse(fi.FieldType)); 
@@ -245,8 +250,9 @@ namespace SLQDAL {
         #endregion
         #region Definition
         public static void DeleteTable<T>() {
+            string name = "[" + HLP.GetTableName<T>().Replace("]", "]]") + "]";
             string query = String.Format(@"IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'{0}') AND type in (N'U'))
-                DROP TABLE {0}", HLP.GetTableName<T>());
+                DROP TABLE {1}", name.Replace("'", "''"), name);
             DB.Execute(query);
         }
         #region Help
