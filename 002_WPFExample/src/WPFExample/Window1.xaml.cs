@@ -31,10 +31,14 @@ namespace WPFExample
         int idx = 0;
         public DependencyProperty UserName;
         /// <summary>
-        /// Stays null until All or Filtered loads records. Update, Delete, Next and Previous skip
-        /// refreshing the form until then.
+        /// Stays null until All or Filtered loads at least one record. Update, Delete, Next and
+        /// Previous skip refreshing the form until then.
         /// </summary>
         List<User> allusers = null;
+        /// <summary>
+        /// How All or Filtered loaded allusers, so that Update and Delete load the same list again.
+        /// </summary>
+        Func<List<User>> reload;
         List<Task> tasks;
 
         public Window1()
@@ -95,9 +99,12 @@ namespace WPFExample
             EACCESS.Update(access, mapping.GetfromMapping<User>());
             if (allusers != null)
             {
-                allusers = EACCESS.SelectAll<User>(access);
+                allusers = reload();
                 // The list is reloaded after the write so the form shows the stored values for the
-                // current position.
+                // current position. A record that no longer passes the filter leaves the list, so
+                // idx is brought back into range as in Delete.
+                if (idx > allusers.Count - 1) idx = 0;
+                if (allusers.Count == 0) { allusers = null; return; }
                 mapping.SetfromMapping(allusers[idx]);
                 ShowTasks(allusers[idx]);
             }
@@ -108,10 +115,11 @@ namespace WPFExample
             EACCESS.Delete(access, mapping.GetfromMapping<User>());
             if (allusers != null)
             {
-                allusers = EACCESS.SelectAll<User>(access);
-                // Deleting the last record can leave idx past the end, so it wraps to 0. An empty
-                // result still throws when it is indexed.
+                allusers = reload();
+                // Deleting the last record can leave idx past the end, so it wraps to 0. When no
+                // record is left, nothing is loaded any more.
                 if (idx > allusers.Count - 1) idx = 0;
+                if (allusers.Count == 0) { allusers = null; return; }
                 mapping.SetfromMapping(allusers[idx]);
                 ShowTasks(allusers[idx]);
             }
@@ -134,6 +142,8 @@ namespace WPFExample
             };
 
             mapping.SetfromMapping(test);
+            // The form's image holds a copy, so the file is let go.
+            test.Photo.Dispose();
         }
 
         private void B_SAddMany_Click(object sender, RoutedEventArgs e)
@@ -161,9 +171,12 @@ namespace WPFExample
         #region Navigation
         private void B_NAll_Click(object sender, RoutedEventArgs e)
         {
-            allusers = EACCESS.SelectAll<User>(access);
-            // idx is not checked here. If the new list is shorter than the old position, or empty,
-            // the index throws.
+            reload = () => EACCESS.SelectAll<User>(access);
+            allusers = reload();
+            // If the new list is shorter than the old position, idx wraps to 0; an empty list
+            // loads nothing.
+            if (idx > allusers.Count - 1) idx = 0;
+            if (allusers.Count == 0) { allusers = null; return; }
             mapping.SetfromMapping(allusers[idx]);
             ShowTasks(allusers[idx]);
         }
@@ -195,7 +208,8 @@ namespace WPFExample
         {
             OpenFileDialog dlg = new OpenFileDialog();
             if (dlg.ShowDialog() == true)
-                C7_Photo.Source = (Drawing.Image.FromFile(dlg.FileName) as Drawing.Bitmap).AsBitmapImage();
+                using (Drawing.Image image = Drawing.Image.FromFile(dlg.FileName))
+                    C7_Photo.Source = (image as Drawing.Bitmap).AsBitmapImage();
         }
 
         private void B_TaskAdd_Click(object sender, RoutedEventArgs e)
@@ -227,9 +241,11 @@ namespace WPFExample
         private void B_NFiltered_Click(object sender, RoutedEventArgs e)
         {
             // The list now holds only records whose Name is not "Victoria". Next and Previous then
-            // move through this filtered list.
-            allusers = EACCESS.SelectWhere<User>(access, "Name <>", "Victoria");
+            // move through this filtered list, and Update and Delete load it again.
+            reload = () => EACCESS.SelectWhere<User>(access, "Name <>", "Victoria");
+            allusers = reload();
             if (idx > allusers.Count - 1) idx = 0;
+            if (allusers.Count == 0) { allusers = null; return; }
             mapping.SetfromMapping(allusers[idx]);
             ShowTasks(allusers[idx]);
         }

@@ -14,13 +14,15 @@ namespace WPFHelper
     public static class WPFH
     {
         /// <summary>
-        /// The bitmap is saved as PNG into a memory stream, and that stream becomes the image
-        /// source. The stream stays open, because AsBitmap later reads StreamSource back.
+        /// The bitmap is saved as PNG into a memory stream, and that stream, read from its start,
+        /// becomes the image source. The stream stays open, because AsBitmap later reads
+        /// StreamSource back.
         /// </summary>
         public static BitmapImage AsBitmapImage(this Drawing.Bitmap bmp)
         {
             System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
             bmp.Save(memoryStream, Drawing.Imaging.ImageFormat.Png);
+            memoryStream.Position = 0;
             BitmapImage result = new BitmapImage();
             result.BeginInit();
             result.StreamSource = memoryStream;
@@ -30,9 +32,9 @@ namespace WPFHelper
 
         /// <summary>
         /// This only works for images made by AsBitmapImage. Any other image source leaves
-        /// StreamSource null.
+        /// StreamSource null. The stream is read again from its start.
         /// </summary>
-        public static Drawing.Bitmap AsBitmap(this BitmapImage bi) { return new Drawing.Bitmap(bi.StreamSource); }
+        public static Drawing.Bitmap AsBitmap(this BitmapImage bi) { bi.StreamSource.Position = 0; return new Drawing.Bitmap(bi.StreamSource); }
 
         public static void CustomAdd(this List<ControlBind> list, object obj, DependencyProperty dp, string value)
         {
@@ -119,7 +121,8 @@ namespace WPFHelper
 
         /// <summary>
         /// Pushes item's field values into the controls. Each value is converted to the dependency
-        /// property's type. Any binding that fails is left as it was.
+        /// property's type, and a null picture empties its image. Any binding that fails is left
+        /// as it was.
         /// </summary>
         public static void SetfromMapping<T>(this List<ControlBind> mapping, T item)
         {
@@ -131,7 +134,7 @@ namespace WPFHelper
                     object val = item.GetValue(cb.val);
 
                     if (cb.prt.PropertyType.Name == "ImageSource")
-                        (cb.ctl as Image).SetValue(cb.prt, (val as Drawing.Bitmap).AsBitmapImage());
+                        (cb.ctl as Image).SetValue(cb.prt, val == null ? null : (val as Drawing.Bitmap).AsBitmapImage());
                     else
                         (cb.ctl as Control).SetValue(cb.prt, HLP.Parse(val, target));
                 }
