@@ -16,7 +16,7 @@ namespace ACCESSDAL {
         }
         public int CreateDB() {
             if(!DataBaseExists()) {
-                Path = (Path.LastIndexOf('\\') != Path.Length-1) ? Path = Path+'\\' : Path;
+                Path = (Path.LastIndexOf('\\') != Path.Length-1) ? Path+'\\' : Path;
                 DirectoryInfo dri=new DirectoryInfo(Path);
                 if(!dri.Exists)dri.Create();
                 try {

@@ -428,8 +428,8 @@ namespace ACCESSDAL
                     if (CheckType(fi.FieldType))
                     {
                         // subselect
-                        String POF = ((System.ComponentModel.DescriptionAttribute)fi.GetCustomAttributes(true)[0]).Description + "ID";
-                        Object v = row[POF];
+                        String identifier = ((System.ComponentModel.DescriptionAttribute)fi.GetCustomAttributes(true)[0]).Description + "ID";
+                        Object v = row[identifier];
                         MethodInfo mi = typeof(EACCESS).GetMethod("SelectSingleWhere");
                         MethodInfo gmi = mi.MakeGenericMethod(fi.FieldType);
                         Object result = v is DBNull ? null : gmi.Invoke(access, new object[] { access, "ID=", v });
@@ -448,20 +448,20 @@ namespace ACCESSDAL
         /// </summary>
         private static DataTable GetDataTable<T>(Recordset ret)
         {
-            List<Object[,]> dummies = new List<Object[,]>();
+            List<Object[,]> chunks = new List<Object[,]>();
             int i = 0, j = 0;
             while (!ret.EOF)
-                dummies.Add((Object[,])ret.GetRows(i = i + 1));
+                chunks.Add((Object[,])ret.GetRows(i = i + 1));
 
             var rows = new List<object[]>();
-            dummies.ForEach(dummyr =>
+            chunks.ForEach(chunk =>
             {
-                for (j = 0; j < dummyr.GetLength(1); j++)
+                for (j = 0; j < chunk.GetLength(1); j++)
                 {
                     var row = new List<object>();
-                    for (i = 0; i < dummyr.GetLength(0); i++)
+                    for (i = 0; i < chunk.GetLength(0); i++)
                     {
-                        row.Add(dummyr[i, j]);
+                        row.Add(chunk[i, j]);
 
                     }
                     rows.Add(row.ToArray());

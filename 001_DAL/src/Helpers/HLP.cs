@@ -27,8 +27,7 @@ namespace Helpers
                     // A stored image arrives as a byte array and is rebuilt through a stream; a
                     // value of another type throws and yields null.
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(value as byte[]);
-                    System.Drawing.Image returnImage = System.Drawing.Image.FromStream(ms);
-                    return returnImage;
+                    return System.Drawing.Image.FromStream(ms);
                 }
 
                 return value;
@@ -45,15 +44,15 @@ namespace Helpers
         public static string GetDescription(this FieldInfo fi)
         {
             object[] att = fi.GetCustomAttributes(true);
-            string retunDescription = string.Empty;
+            string returnDescription = string.Empty;
             if (att.Length > 1)
             {
                 object[] description = fi.GetCustomAttributes(typeof(DescriptionAttribute), true);
-                retunDescription = ((DescriptionAttribute)description[0]).Description;
+                returnDescription = ((DescriptionAttribute)description[0]).Description;
             }
-            else retunDescription = ((DescriptionAttribute)att[0]).Description;
+            else returnDescription = ((DescriptionAttribute)att[0]).Description;
 
-            return retunDescription;
+            return returnDescription;
 
         }
 

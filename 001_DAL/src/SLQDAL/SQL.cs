@@ -24,7 +24,7 @@ namespace SLQDAL {
             else if (type == typeof(string)) return "'" + ((string)source).Replace("'", "''") + "'";
             else if (type.IsEnum) return source.Parse(typeof(int)).ToString();
             else if (type == typeof(DateTime)) return "'" + ((DateTime)source).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
-            else if (type == typeof(bool)) return "'" + ((bool)source).ToString() + "'";
+            else if (type == typeof(bool)) return "'" + source.ToString() + "'";
             else if (type == typeof(float)) return ((float)source).ToString("R", CultureInfo.InvariantCulture);
             else if (type == typeof(Bitmap)) {
                 MemoryStream ms = new MemoryStream();
@@ -37,7 +37,7 @@ namespace SLQDAL {
         public static int CreateSQLServerDB(string Name, string Path) {
             
             if (!DataBaseExists(Name)) {
-                Path = (Path.LastIndexOf('\\') != Path.Length - 1) ? Path = Path + '\\' : Path;
+                Path = (Path.LastIndexOf('\\') != Path.Length - 1) ? Path + '\\' : Path;
 
                 string identName = Name.Replace("]", "]]");
                 string literalName = Name.Replace("'", "''");
