@@ -11,7 +11,7 @@ using Drawing = System.Drawing;
 using WPFHelper;
 using WPFBusiness;
 
-using W = WPFExample.Properties.Settings;
+using Settings = WPFExample.Properties.Settings;
 
 
 namespace WPFExample
@@ -69,7 +69,7 @@ namespace WPFExample
             taskmapping = new List<ControlBind>();
             taskmapping.CustomAdd(C11_Task, TextBox.TextProperty, "Description");
 
-            access = new ACCESS(W.Default.FileName, W.Default.Path);
+            access = new ACCESS(Settings.Default.FileName, Settings.Default.Path);
         }
 
         #region Database

@@ -50,9 +50,9 @@ namespace WPFHelper
         public static void SetValue<T>(this T item, string valname, object value)
         {
             FieldInfo fi = null;
-            FieldInfo fi2 = null;
+            FieldInfo nestedField = null;
             string[] split = valname.Split('.');
-            object z = null;
+            object nested = null;
             if (split.Length < 2)
             {
                 fi = item.GetType().GetField(split[split.Length - 1]);
@@ -64,9 +64,9 @@ namespace WPFHelper
             else for (int i = 0; i < split.Length - 1; i++)
                 {
                     fi = item.GetType().GetField(split[0]);
-                    z = fi.GetValue(item);
-                    fi2 = fi.FieldType.GetField(split[split.Length - 1]);
-                    fi2.SetValue(z, Helpers.HLP.Parse(value, Helpers.HLP.GetRealType(fi2.FieldType)));
+                    nested = fi.GetValue(item);
+                    nestedField = fi.FieldType.GetField(split[split.Length - 1]);
+                    nestedField.SetValue(nested, Helpers.HLP.Parse(value, Helpers.HLP.GetRealType(nestedField.FieldType)));
                 }
         }
 
@@ -77,8 +77,8 @@ namespace WPFHelper
         public static object GetValue<T>(this T item, string valname)
         {
             FieldInfo fi = null;
-            FieldInfo fi2 = null;
-            object z = null;
+            FieldInfo nestedField = null;
+            object nested = null;
             string[] split = valname.Split('.');
             if (split.Length < 2)
             {
@@ -88,10 +88,10 @@ namespace WPFHelper
             else for (int i = 0; i < split.Length - 1; i++)
                 {
                     fi = item.GetType().GetField(split[0]);
-                    z = fi.GetValue(item);
-                    fi2 = fi.FieldType.GetField(split[split.Length - 1]);
+                    nested = fi.GetValue(item);
+                    nestedField = fi.FieldType.GetField(split[split.Length - 1]);
                 }
-            return fi2.GetValue(z);
+            return nestedField.GetValue(nested);
         }
 
         /// <summary>
