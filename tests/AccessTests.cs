@@ -9,7 +9,7 @@ using WPFBusiness;
 using WPFHelper;
 using Xunit;
 
-/// <summary>The Access jobs, called as Window1 calls them, on the DAO stand-in.</summary>
+/// <summary>The Access calls, made as Window1 makes them, on the DAO stand-in.</summary>
 public class AccessTests : IDisposable
 {
     readonly string folder = Samples.Folder();

@@ -58,7 +58,7 @@ public class SqlServerFixture : IDisposable
     }
 }
 
-/// <summary>The SQL Server jobs through SQL and DB, on the stand-in.</summary>
+/// <summary>The SQL Server calls through SQL and DB, on the stand-in.</summary>
 public class SqlTests : IClassFixture<SqlServerFixture>
 {
     static int databases;
