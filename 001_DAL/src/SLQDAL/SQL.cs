@@ -42,10 +42,10 @@ namespace SLQDAL {
                 string identName = Name.Replace("]", "]]");
                 string literalName = Name.Replace("'", "''");
                 string literalPath = Path.Replace("'", "''");
-                string ond = string.Format("ON PRIMARY (NAME = [{0}_Data] ,FILENAME = '{1}{2}Data.mdf',SIZE = 3MB, FILEGROWTH = 10%)", identName, literalPath, literalName);
-                string line = string.Format("LOG ON (NAME =[{0}_Log],  FILENAME = '{1}{2}Log.ldf',  SIZE = 1MB, MAXSIZE= 5MB, FILEGROWTH =10%)", identName, literalPath, literalName);
+                string dataClause = string.Format("ON PRIMARY (NAME = [{0}_Data] ,FILENAME = '{1}{2}Data.mdf',SIZE = 3MB, FILEGROWTH = 10%)", identName, literalPath, literalName);
+                string logClause = string.Format("LOG ON (NAME =[{0}_Log],  FILENAME = '{1}{2}Log.ldf',  SIZE = 1MB, MAXSIZE= 5MB, FILEGROWTH =10%)", identName, literalPath, literalName);
                 try {
-                    DB.Execute(string.Format(" CREATE DATABASE [{0}] {1} {2}", identName, ond, line));
+                    DB.Execute(string.Format(" CREATE DATABASE [{0}] {1} {2}", identName, dataClause, logClause));
                     //Tilbagee til det source.
                     Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                     config.ConnectionStrings.ConnectionStrings["source"].ConnectionString += ";Initial Catalog=" + Name + ";";
